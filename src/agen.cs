@@ -155,6 +155,8 @@ public class agen : MonoBehaviour
       style.normal.textColor = new Color(1.0f, 1.0f, 1.0f, 1.0f);
       float msec = deltaTime * 1000.0f;
       float fps = 1.0f / deltaTime;
+      string text = string.Format("{0:0.0} ms ({1:0} fps)", msec, fps);
+      GUI.Label(rect, text, style);
       // Scales the mouse from screen pixels to canvas pixels. For example, x = 960 on a 1920-wide
       // screen gives 320.
       float mmx = (float) m_w / (float) w * Input.mousePosition.x;
