@@ -155,14 +155,11 @@ public class agen : MonoBehaviour
       style.normal.textColor = new Color(1.0f, 1.0f, 1.0f, 1.0f);
       float msec = deltaTime * 1000.0f;
       float fps = 1.0f / deltaTime;
-      string text = string.Format("{0:0.0} ms ({1:0} fps)", msec, fps);
-      GUI.Label(rect, text, style);
+      GUI.Label(rect, string.Format("{0:0.0} ms ({1:0} fps)", msec, fps), style);
       // Scales the mouse from screen pixels to canvas pixels. For example, x = 960 on a 1920-wide
       // screen gives 320.
-      float mmx = (float) m_w / (float) w * Input.mousePosition.x;
-      float mmy = (float) m_h / (float) h * Input.mousePosition.y;
-      m_x = (int) mmx;
-      m_y = (int) mmy;
+      m_x = (int) ((float) m_w / w * Input.mousePosition.x);
+      m_y = (int) ((float) m_h / h * Input.mousePosition.y);
       if(om_x !=  m_x || om_y != m_y)
       {
           int d_x,d_y;
@@ -403,7 +400,7 @@ public class agen : MonoBehaviour
 
         for (int y = 0; y < m_h*m_w; y++)
         {
-            int temp = (int)(pix_r[y] + pix_g[y] + pix_b[y]);
+            int temp = pix_r[y] + pix_g[y] + pix_b[y];
             if (temp <= temp1)
             {
                 px_r[y] = minr;
@@ -451,7 +448,7 @@ public class agen : MonoBehaviour
                 {
                     box_x[cc] = xx;
                     box_y[cc] = yy;
-                    box_w[cc] = (int)dep;
+                    box_w[cc] = dep;
                     cc++;
                     graphs_setdep0(xx, yy, dep,px_d);
                 }
@@ -596,7 +593,7 @@ public class agen : MonoBehaviour
             int xy = (yy * m_w);
             for (int xx = x; xx < x + num; xx++)
             {
-                dp[xy + xx] = (byte)0;
+                dp[xy + xx] = 0;
             }
         }
     }
