@@ -398,33 +398,33 @@ public class agen : MonoBehaviour
         byte maxb = 225;
 
 
-        for (int y = 0; y < m_h*m_w; y++)
+        for (int i = 0; i < m_h*m_w; i++)
         {
-            int temp = pix_r[y] + pix_g[y] + pix_b[y];
+            int temp = pix_r[i] + pix_g[i] + pix_b[i];
             if (temp <= temp1)
             {
-                px_r[y] = minr;
-                px_g[y] = ming;
-                px_b[y] = minb;
+                px_r[i] = minr;
+                px_g[i] = ming;
+                px_b[i] = minb;
             }
             else if (temp > temp1 && temp <= temp2)
             {
-                px_r[y] = midr;
-                px_g[y] = midg;
-                px_b[y] = midb;
+                px_r[i] = midr;
+                px_g[i] = midg;
+                px_b[i] = midb;
             }
             else
             {
-                px_r[y] = maxr;
-                px_g[y] = maxg;
-                px_b[y] = maxb;
+                px_r[i] = maxr;
+                px_g[i] = maxg;
+                px_b[i] = maxb;
             }
         }
         // Every pixel starts as a 1-wide block. Each graphs_checkdep pass merges four equal blocks
         // of size num1 into one of size 2*num1.
-        for (int y = 0; y < m_w * m_h; y++)
+        for (int i = 0; i < m_w * m_h; i++)
         {
-            px_d[y] = 1;
+            px_d[i] = 1;
         }
         // The passes must run in increasing size. A pass only merges cells whose px_d already
         // equals its num1, and those cells come from the previous pass.
